@@ -79,6 +79,16 @@ namespace dalvolia.Tests
         }
 
         [Fact]
+        public void NoConnectionShowsAnAlertAndLoadsWhenItComesBack()
+        {
+            Send("network off");
+            var offline = Send("restart");
+            Assert.Contains("[alert]  | 無網路連線，請檢查網路連線狀態。 | 確定", offline);
+            Assert.DoesNotContain("[web]", offline);
+            Assert.NotNull(LaunchToken(Send("network on")));
+        }
+
+        [Fact]
         public void RefreshedSiteUrlLoadsOnTheNextLaunch()
         {
             SpinWait.SpinUntil(() => Settings.APP_WEB_URL == "https://appweb2.example", 10000);

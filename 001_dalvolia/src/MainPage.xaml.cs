@@ -25,6 +25,8 @@ namespace dalvolia
 
             InitializeSettings();
 
+            Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
+
             try
             {
                 if (Connectivity.NetworkAccess == NetworkAccess.Internet)
@@ -41,7 +43,8 @@ namespace dalvolia
                 }
                 else
                 {
-                    // With no connection Content is never set, so the page stays blank.
+                    // With no connection Content is not set, so the page stays blank until
+                    // Connectivity_ConnectivityChanged loads it when the connection comes back.
                     DisplayAlert("", "無網路連線，請檢查網路連線狀態。", "確定");
                 }
             }
