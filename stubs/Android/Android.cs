@@ -72,11 +72,11 @@ namespace Android.OS
         }
 
         /// <summary>
-        /// Runs the posted work until none has come for a tenth of a second.
+        /// Runs the posted work until none has come for a fifth of a second.
         /// </summary>
         public static void RunUntilIdle()
         {
-            while (Queue.TryTake(out var action, 100))
+            while (Queue.TryTake(out var action, 200))
             {
                 action();
                 AfterEach?.Invoke();
