@@ -50,10 +50,21 @@ namespace dalvolia.Tests
             Console.SetOut(console);
         }
 
-        string Send(string line)
+        string Send(string line) => Shown(() => phone.Send(line));
+
+        /// <summary>
+        /// What the phone shows while the app does this work on its main thread.
+        /// </summary>
+        string OnMainThread(Action work) => Shown(() =>
+        {
+            Looper.Post(work);
+            Looper.RunUntilIdle();
+        });
+
+        string Shown(Action action)
         {
             var start = output.ToString().Length;
-            phone.Send(line);
+            action();
             return output.ToString().Substring(start);
         }
 
@@ -192,10 +203,8 @@ namespace dalvolia.Tests
             Assert.Contains("[web] https://memberapp-test.example/Member?id=1", link);
             Assert.DoesNotContain("APPReturnBack", Send("resume"));
 
-            Looper.Post(() => Application.Current.SendOnAppLinkRequestReceived(new Uri("https://other.example/Member")));
-            Looper.RunUntilIdle();
-            Assert.Contains("[link] no app takes https://other.example/Member", Send("link https://other.example/Member"));
-            Assert.DoesNotContain("other.example", output.ToString().Replace("[link] no app takes https://other.example/Member", ""));
+            Assert.Equal("", OnMainThread(() => Application.Current.SendOnAppLinkRequestReceived(new Uri("https://other.example/Member"))));
+            Assert.Equal("[link] no app takes https://other.example/Member\n", Send("link https://other.example/Member"));
         }
 
         [Fact]
@@ -211,9 +220,7 @@ namespace dalvolia.Tests
         [Fact]
         public void WebRedirectLoadsTheUrl()
         {
-            Looper.Post(() => Main.WebRedirect("https://appweb.example/News"));
-            Looper.RunUntilIdle();
-            Assert.Contains("[web] https://appweb.example/News", output.ToString());
+            Assert.Contains("[web] https://appweb.example/News", OnMainThread(() => Main.WebRedirect("https://appweb.example/News")));
         }
 
         [Fact]
@@ -224,9 +231,7 @@ namespace dalvolia.Tests
             Assert.NotNull(old.EvaluateJavascript);
             Send("link https://appweb.example/Member");
             Assert.NotSame(old, Main.WebViewApp);
-            var start = output.ToString().Length;
-            old.InvokeAction("{\"Command\":\"loading\",\"Content\":\"show\"}");
-            Assert.Equal("", output.ToString().Substring(start));
+            Assert.Equal("", OnMainThread(() => old.InvokeAction("{\"Command\":\"loading\",\"Content\":\"show\"}")));
         }
     }
 }
