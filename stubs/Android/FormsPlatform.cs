@@ -207,6 +207,13 @@ namespace Xamarin.Forms.Platform.Android
             {
                 navigation.Pushed += (s, e) => Console.WriteLine($"[page] pushed {e.Page.Title}");
                 navigation.Popped += (s, e) => Console.WriteLine($"[page] popped {e.Page.Title}");
+                // As on the phone, a pop ends with its animation, on a later turn of the main thread.
+                ((INavigationPageController)navigation).PopRequested += (s, e) =>
+                {
+                    var animation = new TaskCompletionSource<bool>();
+                    Looper.Post(() => animation.SetResult(true));
+                    e.Task = animation.Task;
+                };
             }
             CheckForAppLink(Intent);
         }

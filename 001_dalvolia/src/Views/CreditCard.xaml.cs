@@ -27,6 +27,10 @@ namespace dalvolia.Views
                 // MainPage and this page is closed.
                 if (e.Url.IndexOf(viewMode) >= 0)
                 {
+                    // Cancel is set before the first await, while the web view still waits on this
+                    // event, and even if the hand-off throws, so this web view never loads the
+                    // home URL.
+                    e.Cancel = true;
                     try
                     {
                         var stacks = ((NavigationPage)(Application.Current.MainPage)).Navigation.NavigationStack;
@@ -40,9 +44,6 @@ namespace dalvolia.Views
                         await Navigation.PopAsync();
                     }
                     catch (System.Exception) { }
-                    // Cancel is set even if the hand-off throws, so this web view never loads the
-                    // home URL.
-                    e.Cancel = true;
                 }
             };
 
