@@ -54,8 +54,8 @@ namespace dalvolia.Services
                     HttpContent content1 = new StringContent(request, Encoding.UTF8, "application/json");
 
                     HttpResponseMessage response;
-                    // PATCH and DELETE fall through to POST. GET sends no body, but its signature
-                    // still covers the request JSON.
+                    // GET and DELETE send no body, but their signature still covers the request
+                    // JSON.
                     switch (httpMethod)
                     {
                         case HttpMethod.GET:
@@ -66,6 +66,12 @@ namespace dalvolia.Services
                             break;
                         case HttpMethod.PUT:
                             response = await client.PutAsync(url, content1);
+                            break;
+                        case HttpMethod.PATCH:
+                            response = await client.PatchAsync(url, content1);
+                            break;
+                        case HttpMethod.DELETE:
+                            response = await client.DeleteAsync(url);
                             break;
                         default:
                             response = await client.PostAsync(url, content1);
@@ -182,6 +188,12 @@ namespace dalvolia.Services
                             break;
                         case HttpMethod.PUT:
                             response = client.PutAsync(url, content1).Result;
+                            break;
+                        case HttpMethod.PATCH:
+                            response = client.PatchAsync(url, content1).Result;
+                            break;
+                        case HttpMethod.DELETE:
+                            response = client.DeleteAsync(url).Result;
                             break;
                         default:
                             response = client.PostAsync(url, content1).Result;
