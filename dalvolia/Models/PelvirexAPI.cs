@@ -38,7 +38,7 @@ namespace dalvolia.Models
 
             // Convert.ToInt32 rounds the seconds and overflows after early 2038, e.g. 1686000000.4
             // becomes "1686000000".
-            return Convert.ToInt32((DateTime.UtcNow.Subtract(dt)).TotalSeconds).ToString();
+            return Convert.ToInt32(DateTime.UtcNow.Subtract(dt).TotalSeconds).ToString();
 
         }
 
@@ -63,35 +63,16 @@ namespace dalvolia.Models
 
         {
 
-            // The UTF-8 byte count must be a valid AES key length (16, 24 or 32); a 32-character
-            // ASCII key gives AES-256.
-            byte[] keyArray = Encoding.UTF8.GetBytes(key);
-            byte[] ivArray = Encoding.UTF8.GetBytes(iv);
-
-            byte[] toDecryptArray = Convert.FromBase64String(toDecrypt);
-
-            // Only the Aes instance below does the decryption, using its default CBC mode with
-            // PKCS7 padding, not the Zeros padding set here.
-            RijndaelManaged rDel = new RijndaelManaged();
-
-            rDel.KeySize = 256;
-
-            rDel.Key = keyArray;
-
-            // The IV must come to exactly 16 UTF-8 bytes or the setter throws.
-            rDel.IV = ivArray;
-
-            rDel.Mode = CipherMode.CBC;
-
-            rDel.Padding = PaddingMode.Zeros;
-
             string result = string.Empty;
 
             // Aes.Create keeps its default mode and padding, so input must be encrypted with the
             // same defaults, e.g. by EncryptAES256_STD.
             using (Aes aes = Aes.Create())
             {
-                aes.Key = Encoding.UTF8.GetBytes(key); ;
+                // The UTF-8 byte count must be a valid AES key length (16, 24 or 32); a 32-character
+                // ASCII key gives AES-256.
+                aes.Key = Encoding.UTF8.GetBytes(key);
+                // The IV must come to exactly 16 UTF-8 bytes or the setter throws.
                 aes.IV = Encoding.UTF8.GetBytes(iv);
 
                 ICryptoTransform decrypt = aes.CreateDecryptor(aes.Key, aes.IV);
@@ -122,27 +103,6 @@ namespace dalvolia.Models
         public static string EncryptAES256_STD(string toEncrypt, string key, string iv)
         {
 
-            byte[] keyArray = System.Text.Encoding.UTF8.GetBytes(key);
-            byte[] ivArray = System.Text.Encoding.UTF8.GetBytes(iv);
-
-          byte[] toEncryptArray = System.Text.Encoding.UTF8.GetBytes(toEncrypt);
-
-
-            // This transform is never used; output comes from the Aes instance below.
-            RijndaelManaged rDel = new RijndaelManaged();
-
-            rDel.KeySize = 256;
-
-            rDel.Key = keyArray;
-
-            rDel.IV = ivArray;
-
-            rDel.Mode = CipherMode.CBC;
-
-            rDel.Padding = PaddingMode.Zeros;
-
-            ICryptoTransform cTransform = rDel.CreateEncryptor();
-
             string result = string.Empty;
 
             using (Aes aes = Aes.Create())
@@ -163,7 +123,7 @@ namespace dalvolia.Models
                         }
                         // Output is Base64 of the raw ciphertext with no IV prepended, so the
                         // decryptor must be given the same IV.
-                        result = Convert.ToBase64String(ms.ToArray());;
+                        result = Convert.ToBase64String(ms.ToArray());
                     }
                 }
 
