@@ -39,19 +39,19 @@ namespace dalvolia.Services
                     // Only the signature uses the request with spaces, CRLF and tabs removed. The
                     // body is sent unchanged, so the server has to strip the same characters
                     // before checking it.
-                    var keyx = Models.PelvirexAPI.EncryptAES256_STD(request.Replace(" ", "").Replace("\r\n", "").Replace("\t", ""), Models.PelvirexAPI.Base64Decode(Models.PelvirexAPI.ApiKey), Models.PelvirexAPI.Base64Decode(Models.PelvirexAPI.ApiIV));
+                    var encryptedRequest = Models.PelvirexAPI.EncryptAES256_STD(request.Replace(" ", "").Replace("\r\n", "").Replace("\t", ""), Models.PelvirexAPI.Base64Decode(Models.PelvirexAPI.ApiKey), Models.PelvirexAPI.Base64Decode(Models.PelvirexAPI.ApiIV));
 
                     var ts = Models.PelvirexAPI.GetTimestamp();
                     // Signature input order is timestamp, token, salt, encrypted body. The server
                     // must join them in the same order.
-                    var sx = Models.PelvirexAPI.EncryptSHA512_X2(ts + Models.PelvirexAPI.ApiToken + Models.PelvirexAPI.ApiSaltKey + keyx);
+                    var signature = Models.PelvirexAPI.EncryptSHA512_X2(ts + Models.PelvirexAPI.ApiToken + Models.PelvirexAPI.ApiSaltKey + encryptedRequest);
 
                     client.Timeout = TimeSpan.FromSeconds(30);
                     client.DefaultRequestHeaders.Add("ts", ts);
                     client.DefaultRequestHeaders.Add("t", Models.PelvirexAPI.ApiToken);
-                    client.DefaultRequestHeaders.Add("s", sx);
+                    client.DefaultRequestHeaders.Add("s", signature);
 
-                    HttpContent content1 = new StringContent(request, Encoding.UTF8, "application/json");
+                    HttpContent requestContent = new StringContent(request, Encoding.UTF8, "application/json");
 
                     HttpResponseMessage response;
                     // GET and DELETE send no body, but their signature still covers the request
@@ -62,19 +62,19 @@ namespace dalvolia.Services
                             response = await client.GetAsync(url);
                             break;
                         case HttpMethod.POST:
-                            response = await client.PostAsync(url, content1);
+                            response = await client.PostAsync(url, requestContent);
                             break;
                         case HttpMethod.PUT:
-                            response = await client.PutAsync(url, content1);
+                            response = await client.PutAsync(url, requestContent);
                             break;
                         case HttpMethod.PATCH:
-                            response = await client.PatchAsync(url, content1);
+                            response = await client.PatchAsync(url, requestContent);
                             break;
                         case HttpMethod.DELETE:
                             response = await client.DeleteAsync(url);
                             break;
                         default:
-                            response = await client.PostAsync(url, content1);
+                            response = await client.PostAsync(url, requestContent);
                             break;
                     }
 
@@ -165,17 +165,17 @@ namespace dalvolia.Services
                 {
                     var url = apiUrl + (string.IsNullOrEmpty(apiMethod) ? "" : "/") + apiMethod;
 
-                    var keyx = Models.PelvirexAPI.EncryptAES256_STD(request.Replace(" ", "").Replace("\r\n", "").Replace("\t", ""), Models.PelvirexAPI.Base64Decode(Models.PelvirexAPI.ApiKey), Models.PelvirexAPI.Base64Decode(Models.PelvirexAPI.ApiIV));
+                    var encryptedRequest = Models.PelvirexAPI.EncryptAES256_STD(request.Replace(" ", "").Replace("\r\n", "").Replace("\t", ""), Models.PelvirexAPI.Base64Decode(Models.PelvirexAPI.ApiKey), Models.PelvirexAPI.Base64Decode(Models.PelvirexAPI.ApiIV));
 
                     var ts = Models.PelvirexAPI.GetTimestamp();
-                    var sx = Models.PelvirexAPI.EncryptSHA512_X2(ts + Models.PelvirexAPI.ApiToken + Models.PelvirexAPI.ApiSaltKey + keyx);
+                    var signature = Models.PelvirexAPI.EncryptSHA512_X2(ts + Models.PelvirexAPI.ApiToken + Models.PelvirexAPI.ApiSaltKey + encryptedRequest);
 
                     client.Timeout = TimeSpan.FromSeconds(60);
                     client.DefaultRequestHeaders.Add("ts", ts);
                     client.DefaultRequestHeaders.Add("t", Models.PelvirexAPI.ApiToken);
-                    client.DefaultRequestHeaders.Add("s", sx);
+                    client.DefaultRequestHeaders.Add("s", signature);
 
-                    HttpContent content1 = new StringContent(request, Encoding.UTF8, "application/json");
+                    HttpContent requestContent = new StringContent(request, Encoding.UTF8, "application/json");
 
                     HttpResponseMessage response;
                     switch (httpMethod)
@@ -184,19 +184,19 @@ namespace dalvolia.Services
                             response = client.GetAsync(url).Result;
                             break;
                         case HttpMethod.POST:
-                            response = client.PostAsync(url, content1).Result;
+                            response = client.PostAsync(url, requestContent).Result;
                             break;
                         case HttpMethod.PUT:
-                            response = client.PutAsync(url, content1).Result;
+                            response = client.PutAsync(url, requestContent).Result;
                             break;
                         case HttpMethod.PATCH:
-                            response = client.PatchAsync(url, content1).Result;
+                            response = client.PatchAsync(url, requestContent).Result;
                             break;
                         case HttpMethod.DELETE:
                             response = client.DeleteAsync(url).Result;
                             break;
                         default:
-                            response = client.PostAsync(url, content1).Result;
+                            response = client.PostAsync(url, requestContent).Result;
                             break;
                     }
 

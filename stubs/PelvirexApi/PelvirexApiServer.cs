@@ -98,8 +98,8 @@ namespace PelvirexApi
 
         ResponseBody Answer(NameValueCollection headers, string body)
         {
-            var keyx = PelvirexAPI.EncryptAES256_STD(body.Replace(" ", "").Replace("\r\n", "").Replace("\t", ""), Key, IV);
-            if (headers["t"] != Token || headers["s"] != PelvirexAPI.EncryptSHA512_X2(headers["ts"] + Token + SaltKey + keyx))
+            var encryptedRequest = PelvirexAPI.EncryptAES256_STD(body.Replace(" ", "").Replace("\r\n", "").Replace("\t", ""), Key, IV);
+            if (headers["t"] != Token || headers["s"] != PelvirexAPI.EncryptSHA512_X2(headers["ts"] + Token + SaltKey + encryptedRequest))
             {
                 return new ResponseBody { ResponseNo = WrongSignature, ResponseNa = "簽章錯誤" };
             }
