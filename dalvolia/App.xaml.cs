@@ -122,7 +122,7 @@ namespace dalvolia
         {
             // Assumes MainPage is the root of the NavigationPage; if another page type is there
             // this returns null.
-            return ((NavigationPage)(Current.MainPage)).Navigation.NavigationStack[0] as MainPage;
+            return ((NavigationPage)Current.MainPage).Navigation.NavigationStack[0] as MainPage;
         }
 
         private static bool IsSiteUri(Uri uri, MainPage mainPage)

@@ -108,8 +108,8 @@ namespace dalvolia
 
         private async Task<string> RefreshAppWebUrl()
         {
-            Models.AppClass App = new Models.AppClass();
-            string webUrl = await App.AsyncGetAppWebUrl();
+            Models.AppClass appClass = new Models.AppClass();
+            string webUrl = await appClass.AsyncGetAppWebUrl();
             if (!string.IsNullOrEmpty(webUrl))
             {
                 Models.Settings.APP_WEB_URL = webUrl;

@@ -33,7 +33,7 @@ namespace dalvolia.Views
                     e.Cancel = true;
                     try
                     {
-                        var stacks = ((NavigationPage)(Application.Current.MainPage)).Navigation.NavigationStack;
+                        var stacks = ((NavigationPage)Application.Current.MainPage).Navigation.NavigationStack;
                         // Assumes MainPage sits directly below this page on the navigation stack.
                         var targetIndex = stacks.Count - 2;
 
